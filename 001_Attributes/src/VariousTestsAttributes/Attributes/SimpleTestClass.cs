@@ -1,0 +1,14 @@
+using NUnit.Framework;
+
+namespace VariousTestsAttributes
+{
+    [TestFixture]
+    public class SimpleTestClass
+    {
+        [Test]
+        public void SimpleTest()
+        {
+            
+        }
+    }
+}
