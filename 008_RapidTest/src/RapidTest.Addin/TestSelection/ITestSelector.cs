@@ -4,8 +4,6 @@ using log4net;
 
 using RapidTest.Addin.Descriptors;
 using RapidTest.Addin.CodeChanges;
-using RapidTest.Addin.LanguageSupport;
-using RapidTest.Addin.Utils.Thread;
 using RapidTest.Addin.ResultParsers;
 
 namespace RapidTest.Addin.TestSelection

@@ -6,14 +6,14 @@ namespace RapidTest.Addin
 {
     internal class Utils
     {
-        private static Configuration _Config;
+        private static System.Configuration.Configuration _Config;
 
         static Utils()
         {
             _Config = OpenConfiguration();
         }
 
-        private static Configuration OpenConfiguration()
+        private static System.Configuration.Configuration OpenConfiguration()
         {
             var exeLoc = System.Reflection.Assembly.GetExecutingAssembly().Location;
             var config = ConfigurationManager.OpenExeConfiguration(exeLoc);
