@@ -13,7 +13,7 @@ namespace RapidTest.Addin.TestRunners
     internal class MSTestRunner : IRunnerProxy, IDisposable
     {
         private const string PROFILER_GUID = "{D5EFBEAC-DE2F-49BA-AE6A-DF6E7411E4BF}";
-        private readonly string MSTEST_RUNNER = Path.GetFullPath(Environment.ExpandEnvironmentVariables(@"%VS100COMNTOOLS%\..\IDE\MSTest.exe"));
+        private readonly string MSTEST_RUNNER = Path.GetFullPath(Path.Combine(Environment.ExpandEnvironmentVariables("%VS100COMNTOOLS%"), "..", "IDE", "MSTest.exe"));
         private static ILog _log = LogManager.GetLogger(typeof(MSTestRunner));
 
         public int TestTimeout

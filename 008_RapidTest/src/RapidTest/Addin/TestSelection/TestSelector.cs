@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using EnvDTE80;
 using RapidTest.Addin.CodeChanges;
@@ -17,11 +18,10 @@ namespace RapidTest.Addin.TestSelection
         {
             get
             {
-                return string.Format
+                return Path.Combine
                     (
-                        @"{0}\{1}.data",
                         Utils.GetWorkingPath(),
-                        _solutionParser.SolutionName
+                        _solutionParser.SolutionName + ".data"
                     );
             }
         }
@@ -168,7 +168,7 @@ namespace RapidTest.Addin.TestSelection
         {
             get
             {
-                return string.Format(@"{0}\{1}", Utils.GetWorkingPath(), "RapidTest.Profiler.data");
+                return Path.Combine(Utils.GetWorkingPath(), "RapidTest.Profiler.data");
             }
         }
 

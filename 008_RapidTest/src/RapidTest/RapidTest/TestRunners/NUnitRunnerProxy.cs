@@ -97,7 +97,7 @@ namespace RapidTest.Addin.TestRunners
 		{
 			var startInfo = ActivateRapidTestProfiler();
 			string path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-			startInfo.FileName = path + "\\" + RapidTest_NUNIT_RUNNER;
+			startInfo.FileName = Path.Combine(path, RapidTest_NUNIT_RUNNER);
 			RunNunitTestRunnerProcess(startInfo);
 		}
 
@@ -172,6 +172,7 @@ namespace RapidTest.Addin.TestRunners
 				_reconnectionCounter++;
 				_log.Debug("Opening Connection to runner");
 				NetNamedPipeBinding binding = new NetNamedPipeBinding();
+				binding.TransferMode = TransferMode.Streamed;
 				binding.ReaderQuotas.MaxStringContentLength = 1024 * 1024;
 				binding.SendTimeout = new TimeSpan(0, 10, 0);
 				binding.MaxReceivedMessageSize = 1 * 1024 * 1024;
