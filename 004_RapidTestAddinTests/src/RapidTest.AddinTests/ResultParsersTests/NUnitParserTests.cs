@@ -7,7 +7,7 @@ using Microsoft.VisualStudio.TestTools.UnitTesting;
 namespace RapidTest.Addin.ResultParsers.UnitTests
 {
     [TestClass]
-    [DeploymentItem(@"RapidTest.AddinTests\ResultParsersTests\RunData")]
+    [DeploymentItem(@"RapidTest.AddinTests/ResultParsersTests/RunData")]
     public class NUnitParserTests
     {
 

@@ -23,13 +23,13 @@ namespace RapidTest.TestRunnerUnitTests
         }
 
         [TestMethod]
-        [DeploymentItem(@".\Files\__AssemblyInfo__.ini", "ShadowCopyCache")] // assembly info
-        [DeploymentItem(@".\Files\1PassingTest.dll", "ShadowCopyCache")] // utility dll
+        [DeploymentItem(@"Files/__AssemblyInfo__.ini", "ShadowCopyCache")] // assembly info
+        [DeploymentItem(@"Files/1PassingTest.dll", "ShadowCopyCache")] // utility dll
         public void ConvertShadowCopy_dllInShaodwLocation_ReturnFileFromIni()
         {
             var utilityCrapPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 
-            var shadowDLL = System.IO.Path.GetFullPath(@".\ShadowCopyCache\1PassingTest.dll");
+            var shadowDLL = System.IO.Path.GetFullPath(@"ShadowCopyCache/1PassingTest.dll");
 
             var realLife = TestCaseDescriptor.ConvertShadowCopyToRealFile(shadowDLL);
 

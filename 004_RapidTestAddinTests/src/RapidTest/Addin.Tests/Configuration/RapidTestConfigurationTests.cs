@@ -10,10 +10,10 @@ using RapidTest.Addin.Configuration;
 namespace RapidTest.AddinTests.Configuration
 {
     [TestClass]
-    [DeploymentItem(@"RapidTest.AddinTests\Configuration\TestData")]
+    [DeploymentItem(@"RapidTest.AddinTests/Configuration/TestData")]
     public class RapidTestConfigurationTests
     {
-        private static readonly string CONFIG_DIR = Environment.ExpandEnvironmentVariables(@"%AppData%\RapidTest\");
+        private static readonly string CONFIG_DIR = Environment.ExpandEnvironmentVariables(@"%AppData%/RapidTest/");
         private readonly string CONFIG_FILENAME = CONFIG_DIR + "RapidTest.dummy.xml";
 
         [ClassInitialize]
