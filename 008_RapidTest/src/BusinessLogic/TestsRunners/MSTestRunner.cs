@@ -122,6 +122,8 @@ namespace RapidTest.Addin.TestRunners
             else
                 startInfo.EnvironmentVariables.Add("COMPLUS_ProfAPI_ProfilerCompatibilitySetting", "EnableV2Profiler");
             startInfo.EnvironmentVariables.Add("RapidTest_PROFILER_BREAK", "0");
+            startInfo.EnvironmentVariables["MONO_ENV_OPTIONS"] = "--debug --profile=rapidtest";
+            startInfo.EnvironmentVariables["LD_LIBRARY_PATH"] = Utils.GetInstallDir() + Path.PathSeparator + startInfo.EnvironmentVariables["LD_LIBRARY_PATH"];
 
             startInfo.UseShellExecute = false;
             return startInfo;
