@@ -1,5 +1,11 @@
+using System;
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
+using Extensibility;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
+using RapidTest.Addin;
+using VisualStudio;
 
 namespace RapidTest.AddinTests.Jobs
 {
@@ -11,6 +17,28 @@ namespace RapidTest.AddinTests.Jobs
         private const string PRODUCTION_FILE = "Calculator/Calculator.cs";
         private const string FAILING_ADD_TEST_LINE = "            Assert.AreEqual(6, new Calculator().Add(2, 3));";
         private const string RUN_STARTED = "------ RapidTest: Test Execution Started ------";
+
+        [TestMethod]
+        public void OnConnection_VersionExpired_ShowsMessageAndBuildsNothing()
+        {
+            var devEnv = new DevEnv(Path.Combine(Utils.GetInstallDir(), "Samples", "Calculator", "Calculator.sln"));
+            int messageBoxes = 0;
+            var reader = new Thread(() =>
+                                        {
+                                            while (Application.OpenForms.Count == 0)
+                                                Thread.Sleep(50);
+                                            Form messageBox = Application.OpenForms[0];
+                                            messageBoxes++;
+                                            messageBox.Invoke(new Action(messageBox.Close));
+                                        }) { IsBackground = true };
+            reader.Start();
+
+            Array custom = new object[0];
+            new Connect().OnConnection(devEnv.Dte, ext_ConnectMode.ext_cm_AfterStartup, devEnv.AddIn, ref custom);
+
+            Assert.AreEqual(1, messageBoxes);
+            Assert.IsNull(devEnv.GetCommandCaption("RapidDisableEnable"));
+        }
 
         [TestMethod]
         public void SolutionOpened_DataStoredAtClose_IsLoadedAgain()
@@ -104,6 +132,34 @@ namespace RapidTest.AddinTests.Jobs
                 Assert.IsFalse(session.DevEnv.Build());
 
                 Assert.IsFalse(session.DevEnv.BuildPaneText.Contains(RUN_STARTED));
+            }
+        }
+
+        [TestMethod]
+        public void HandleBuildFinishedEvent_TestDllExcluded_RunsNothing()
+        {
+            using (var session = new AddinSession("Calculator"))
+            {
+                session.DevEnv.OpenSolution();
+                File.WriteAllText(session.ConfigFile, "<RapidTest><ExcludedTestDlls><Dll>Calculator.Tests.dll</Dll></ExcludedTestDlls></RapidTest>");
+
+                session.DevEnv.Build();
+
+                StringAssert.EndsWith(session.DevEnv.BuildPaneText, "========== RapidTest: 0 passed, 0 failed, 0 skipped ==========\n");
+            }
+        }
+
+        [TestMethod]
+        public void HandleBuildFinishedEvent_RunFails_ReportedInBuildPane()
+        {
+            using (var session = new AddinSession("Calculator"))
+            {
+                session.DevEnv.OpenSolution();
+                File.WriteAllText(session.ConfigFile, "not xml");
+
+                session.DevEnv.Build();
+
+                StringAssert.Contains(session.DevEnv.BuildPaneText, "RapidTest failed to run the tests: ");
             }
         }
 
