@@ -63,7 +63,7 @@ namespace RunAllTestsInSolutionTask
             //db from the properites for a config eusally debug or Release
             var configElement = GetConfigurationPropertyGroup(projectXml, configuration);
             var outputFolder = GetOutputPathElement(configElement);
-            return Path.Combine(outputFolder.Value,dllFileName.Value) + ".dll";
+            return Path.Combine(outputFolder.Value.Replace('\\', Path.DirectorySeparatorChar),dllFileName.Value) + ".dll";
         }
 
         private static XElement GetAssemblyFileName(XDocument projectXml)

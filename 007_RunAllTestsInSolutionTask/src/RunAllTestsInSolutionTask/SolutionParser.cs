@@ -107,7 +107,7 @@ namespace RunAllTestsInSolutionTask
             {
                 String projectFileName = GetDllfromLine(line);
                 //Make full path
-                projectFileName = Path.Combine(_SolutionPath, projectFileName.Trim().Trim('"'));
+                projectFileName = Path.Combine(_SolutionPath, projectFileName.Trim().Trim('"').Replace('\\', Path.DirectorySeparatorChar));
                 projectsFileNames.Add(projectFileName);
             }
 
