@@ -47,6 +47,7 @@ namespace RapidTest.AddinTests.Jobs
             string msTest = Path.Combine(folder, "Common7/IDE/MSTest.exe");
             string arguments = Path.Combine(folder, "arguments");
             Directory.CreateDirectory(Path.GetDirectoryName(msTest));
+            Directory.CreateDirectory(Utils.GetWorkingPath());
             File.WriteAllText(msTest, "#!/bin/sh\nprintf '%s\\n' \"$@\" > '" + arguments + "'\necho '<TestRun />' > \"${1#*:}\"\n");
             Process.Start("chmod", "+x " + msTest).WaitForExit();
             string savedTools = Environment.GetEnvironmentVariable(VS_TOOLS);
