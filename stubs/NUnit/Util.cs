@@ -28,10 +28,9 @@ namespace NUnit.Util
             _serviceIndex[service.GetType()] = service;
         }
 
+        /// <summary>The services here need no initialization.</summary>
         public void InitializeServices()
         {
-            if (!_serviceIndex.ContainsKey(typeof(DomainManager)))
-                AddService(new DomainManager());
         }
 
         public T GetService<T>()

@@ -60,7 +60,6 @@ namespace VisualStudio
         public void OpenSolution()
         {
             Console.WriteLine("Opening solution " + _solution.FullName);
-            _solution.IsOpen = true;
             _solutionEvents.RaiseOpened();
         }
 
@@ -68,7 +67,6 @@ namespace VisualStudio
         {
             Console.WriteLine("Closing solution " + _solution.FullName);
             _solutionEvents.RaiseBeforeClosing();
-            _solution.IsOpen = false;
         }
 
         /// <summary>Builds the solution with dotnet build, then raises OnBuildDone; returns whether it built.</summary>

@@ -2,7 +2,6 @@
 // (EnvDTE, command bars, shell services). A call on the interface goes to the class's public
 // member of the same name; what it returns is presented as the interface the caller expects.
 using System;
-using System.Collections;
 using System.Linq;
 using System.Reflection;
 using Castle.DynamicProxy;
@@ -69,8 +68,6 @@ namespace VisualStudio
             {
                 if (result == null || wantedType.IsInstanceOfType(result))
                     return result;
-                if (wantedType == typeof(IEnumerator))
-                    return ((IEnumerable)result).GetEnumerator();
                 return As(wantedType, result);
             }
         }

@@ -30,8 +30,6 @@ namespace VisualStudio
 
         public string FullName { get; private set; }
 
-        public bool IsOpen { get; set; }
-
         public IEnumerable<Project> Projects
         {
             get { return _projects.Select(project => project.Proxy).ToList(); }
