@@ -77,6 +77,16 @@ namespace RunAllTestsInSolutionTask.Tests
         }
 
         [TestMethod]
+        public void RunTestsWithCoverage_OutputDirectoryWithSpace_InstrumentsIntoIt()
+        {
+            _reports = _reports.TrimEnd('/') + " with space/";
+
+            Assert.AreEqual(0, RunExample("RunTestsWithCoverage"));
+
+            Assert.IsTrue(File.Exists(Path.Combine(_reports, "coverage/MSTest.exe")));
+        }
+
+        [TestMethod]
         public void ConvertCoverage_MonitoredRun_WritesItsDataSet()
         {
             Assert.AreEqual(0, RunExample("ConvertCoverage"));
@@ -87,7 +97,7 @@ namespace RunAllTestsInSolutionTask.Tests
 
         private int RunExample(string target, string moreArguments = "")
         {
-            var startInfo = new ProcessStartInfo("dotnet", string.Format("msbuild \"{0}RunAllTests.proj\" -t:{1} -p:Reports={2} -nologo {3}", EXAMPLE_FOLDER, target, _reports, moreArguments))
+            var startInfo = new ProcessStartInfo("dotnet", string.Format("msbuild \"{0}RunAllTests.proj\" -t:{1} -p:Reports=\"{2}\" -nologo {3}", EXAMPLE_FOLDER, target, _reports, moreArguments))
                                 {
                                     UseShellExecute = false,
                                     RedirectStandardOutput = true

@@ -91,7 +91,8 @@ namespace RunAllTestsInSolutionTask
             {
                 ProcessStartInfo startInfo = new ProcessStartInfo();
                 startInfo.FileName = Path.Combine(PerformanceToolsDir, "vsinstr.exe");
-                startInfo.Arguments = String.Format("/coverage \"{0}\" /OUTPUTPATH:{1}",FileName,OutputDirectory);
+                //quoted for paths with spaces; a trailing backslash would escape the closing quote
+                startInfo.Arguments = String.Format("/coverage \"{0}\" /OUTPUTPATH:\"{1}\"",FileName,OutputDirectory.TrimEnd('\\'));
                 Log.LogMessage("Instrumenting Target:{0} {1}", startInfo.FileName, startInfo.Arguments);
                 int result = this.RunProcessSynch(startInfo);
                 if (result != 0)
