@@ -69,7 +69,7 @@ namespace RapidTest.Addin.AddinGui
 			Bitmap bitmap = new Bitmap(image);
 			Bitmap output = new Bitmap(16, 16,
 									   PixelFormat.Format24bppRgb);
-			Color guessedColor = guessTransparentColor(bitmap);
+			Color guessedColor = Color.FromArgb(255, guessTransparentColor(bitmap));
 			for (int x = 0; x < output.Width; x++)
 			{
 				for (int y = 0; y < output.Height; y++)
