@@ -145,7 +145,7 @@ namespace RapidTest.AcceptanceTests
             {
                 try
                 {
-                    actionToRun.DynamicInvoke();
+                    actionToRun();
                     break;
                 }
                 catch (COMException)
