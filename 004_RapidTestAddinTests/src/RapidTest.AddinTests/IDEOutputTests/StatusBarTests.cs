@@ -15,6 +15,15 @@ namespace RapidTest.AddinTests.IDEOutputTests
         private ServiceProvider _FakeServiceProvider;
         private IVsStatusbar _FakeBar;
 
+        [TestInitialize]
+        public void CreateFakes()
+        {
+            _FakeServiceProvider = Isolate.Fake.Instance<ServiceProvider>();
+            Isolate.Swap.NextInstance<ServiceProvider>().With(_FakeServiceProvider);
+            _FakeBar = Isolate.Fake.Instance<IVsStatusbar>();
+            Isolate.WhenCalled(() => _FakeServiceProvider.GetService(default(Guid))).WillReturn(_FakeBar);
+        }
+
         [TestMethod()]
         public void AfterBuildEvent_BuildSucceeded()
         {
@@ -23,8 +32,6 @@ namespace RapidTest.AddinTests.IDEOutputTests
         [TestMethod()]
         public void DTEEvents_BuildSuceded_BlaBla()
         {
-            Isolate.WhenCalled(() => _FakeServiceProvider.GetService(default(Guid))).WillReturn(_FakeBar);
-
             var statusBar = new StatusbarWrapperWithoutDTEEvents();
             statusBar.DTEEvents_BuildBegin(vsBuildScope.vsBuildScopeSolution, vsBuildAction.vsBuildActionBuild);
             statusBar.DTEEvents_BuildDone(vsBuildScope.vsBuildScopeSolution, vsBuildAction.vsBuildActionBuild);

@@ -41,23 +41,23 @@ namespace RapidTest.Addin.IDEOutputTests
         public void IDEException_NonHaltErrorAfterHaltHasOccured_DontHaltErrorsSwallowed()
         {
             var fakeErrorListProvider = InitializeFakes();
+            var counter = 0;
 
             var vsErrl = new VsErrorList();
             var error = new ErrorTask();
+            Isolate.WhenCalled(() => fakeErrorListProvider.Tasks.Add(null)).DoInstead(ctx => { counter++; error = (ErrorTask)ctx.Parameters[0]; return 0; });
 
-            Assert.AreEqual(0, fakeErrorListProvider.Tasks.Count);
+            Assert.AreEqual(0, counter);
 
             vsErrl.NewErrorInformation(new IdeErrorData("There was a strong gust of wind"));
 
-            Assert.AreEqual(1, fakeErrorListProvider.Tasks.Count);
+            Assert.AreEqual(1, counter);
             
             vsErrl.NewErrorInformation(new IdeErrorData("Build failed, cannot run tests"));
-            
-            Isolate.WhenCalled(() => fakeErrorListProvider.Tasks.Add(null)).DoInstead(ctx => { error = (ErrorTask)ctx.Parameters[0]; return 0; });
 
             vsErrl.NewErrorInformation(new IdeErrorData("Another gust of wind"));
 
-            Assert.AreEqual("There was a strong gust of wind, Another gust of wind", error.ErrorCategory);
+            Assert.AreEqual("There was a strong gust of wind, Another gust of wind", error.Text);
         }
 
         [TestMethod]
@@ -65,6 +65,8 @@ namespace RapidTest.Addin.IDEOutputTests
         {
             var fakeErrorListProvider = InitializeFakes();
             var counter = 0;
+            var error = new ErrorTask();
+            Isolate.WhenCalled(() => fakeErrorListProvider.Tasks.Add(null)).DoInstead(ctx => { counter++; error = (ErrorTask)ctx.Parameters[0]; return 0; });
 
             var vsErrl = new VsErrorList();
             Assert.AreEqual(0, counter);
@@ -73,11 +75,11 @@ namespace RapidTest.Addin.IDEOutputTests
 
             Assert.AreEqual(1, counter);
             
-            Isolate.WhenCalled(() => fakeErrorListProvider.Tasks.Add(null)).DoInstead(ctx => { counter++; return 0; });
-            
             vsErrl.NewErrorInformation(new IdeErrorData("It's the wrath of the gods"));
 
             vsErrl.NewErrorInformation(new IdeErrorData("Jupiter fells a thunderbolt"));
+
+            Assert.AreEqual("Lightning strikes thrice, It's the wrath of the gods, Jupiter fells a thunderbolt", error.Text);
         }
     }
 }

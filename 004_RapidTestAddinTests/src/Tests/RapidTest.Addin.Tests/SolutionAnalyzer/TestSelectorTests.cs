@@ -42,7 +42,7 @@ namespace RapidTest.AddinTests.SolutionAnalyzer
             _FakeSolutionParser = Isolate.Fake.Instance<SolutionParser>();
             Isolate.Swap.NextInstance<SolutionParser>().With(_FakeSolutionParser);
 
-            _FakeDataLayer = Isolate.Fake.Instance<DataLayer>();
+            _FakeDataLayer = Isolate.Fake.Instance<DataLayer>(Members.CallOriginal, ConstructorWillBe.Called, (DTE2)null);
             Isolate.Swap.NextInstance<DataLayer>().With(_FakeDataLayer);
 
             _FakeProfilerParser = Isolate.Fake.Instance<ProfilerParser>();
@@ -56,6 +56,7 @@ namespace RapidTest.AddinTests.SolutionAnalyzer
         {
             var fakeChange = new MethodChange();
             Isolate.WhenCalled(() => fakeChange.GetAffectedTests(null, null)).WillReturn(new List<TestCaseDescriptor> { SECOND_TEST });
+            _FakeDataLayer.AddCodeChange(fakeChange);
 
             var actual = _FakeDataLayer.GetChanges();
 
@@ -148,9 +149,10 @@ namespace RapidTest.AddinTests.SolutionAnalyzer
         {
             _FakeDataLayer.UpdateTestMapping(FIRST_TEST, new List<MethodDescriptor>());
             _FakeDataLayer.UpdateTestMapping(THIRD_TEST, new List<MethodDescriptor>());
-            var expectedFileName = @"SaveAndLoadTests\SaveAndLoad_UpdatedConfig_CorrectXmlCreated.xml";
-            Isolate.WhenCalled(() => _FakeDataLayer.Save(null)).DoInstead(ctx => _FakeDataLayer.Save(expectedFileName));
-            Isolate.WhenCalled(() => _FakeDataLayer.LoadData(null)).DoInstead(ctx => _FakeDataLayer.LoadData(expectedFileName));
+            _FakeDataLayer.UpdateFailures(new List<TestCaseDescriptor> { FIRST_TEST, THIRD_TEST });
+            var expectedFileName = @"SaveAndLoad_UpdatedConfig_CorrectXmlCreated.xml";
+            _FakeDataLayer.Save(expectedFileName);
+            _FakeDataLayer.LoadData(expectedFileName);
             var expected = new List<TestCaseDescriptor> { FIRST_TEST, THIRD_TEST };
 
             var actual = _FakeDataLayer.GetFailingTests();
@@ -167,7 +169,7 @@ namespace RapidTest.AddinTests.SolutionAnalyzer
             var failedNunitTests = new List<TestCaseDescriptor>() { FIRST_TEST, SECOND_TEST };
             _FakeDataLayer.UpdateFailures(failedNunitTests);
 
-            var actualTestList = _FakeDataLayer.Failures;
+            var actualTestList = _FakeDataLayer.GetFailingTests();
 
             CollectionAssert.AreEquivalent(expectedTestList, actualTestList.ToList());
         }
@@ -180,7 +182,7 @@ namespace RapidTest.AddinTests.SolutionAnalyzer
             _FakeDataLayer.UpdateFailures(expectedTestList);
 
             _FakeDataLayer.UpdateFailures(failedNunitTests);
-            var actualTestList = _FakeDataLayer.Failures;
+            var actualTestList = _FakeDataLayer.GetFailingTests();
 
             CollectionAssert.AreEquivalent(expectedTestList, actualTestList.ToList());
         }
@@ -193,7 +195,7 @@ namespace RapidTest.AddinTests.SolutionAnalyzer
             _FakeDataLayer.UpdateFailures(expectedTestList);
 
             _FakeDataLayer.UpdateFailures(null);
-            var actualTestList = _FakeDataLayer.Failures;
+            var actualTestList = _FakeDataLayer.GetFailingTests();
 
             CollectionAssert.AreEquivalent(expectedTestList, actualTestList.ToList());
         }
@@ -207,7 +209,7 @@ namespace RapidTest.AddinTests.SolutionAnalyzer
             var expectedTestList = new List<TestCaseDescriptor>() { SECOND_TEST, FIRST_TEST };
 
             _FakeDataLayer.UpdateFailures(failedNunitTests);
-            var actualTestList = _FakeDataLayer.Failures;
+            var actualTestList = _FakeDataLayer.GetFailingTests();
 
             CollectionAssert.AreEquivalent(expectedTestList, actualTestList.ToList());
         }
