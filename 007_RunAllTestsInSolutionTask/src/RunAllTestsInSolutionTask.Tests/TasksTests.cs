@@ -70,20 +70,12 @@ namespace RunAllTestsInSolutionTask.Tests
         [TestMethod]
         public void RunTestsWithCoverage_MSTest_InstrumentsMonitorsAndRunsIt()
         {
-            Assert.AreEqual(0, RunExample("RunTestsWithCoverage"));
-
-            Assert.IsTrue(File.Exists(Path.Combine(_reports, "coverage/MSTest.exe")));
-            Assert.IsNotNull(XDocument.Load(Path.Combine(_reports, "coverage/MSTest.exe.coverage")).Descendants("Stopped").SingleOrDefault());
-        }
-
-        [TestMethod]
-        public void RunTestsWithCoverage_OutputDirectoryWithSpace_InstrumentsIntoIt()
-        {
             _reports = _reports.TrimEnd('/') + " with space/";
 
             Assert.AreEqual(0, RunExample("RunTestsWithCoverage"));
 
             Assert.IsTrue(File.Exists(Path.Combine(_reports, "coverage/MSTest.exe")));
+            Assert.IsNotNull(XDocument.Load(Path.Combine(_reports, "coverage/MSTest.exe.coverage")).Descendants("Stopped").SingleOrDefault());
         }
 
         [TestMethod]
