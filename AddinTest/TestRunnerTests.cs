@@ -60,10 +60,10 @@ namespace RapidTest.AddinTests.Jobs
             executer.Register(second);
 
             executer.UnRegister(second);
-            Assert.IsFalse(Program._event.WaitOne(0));
+            Assert.IsFalse(Program._lastClientLeft.WaitOne(0));
 
             executer.UnRegister(first);
-            Assert.IsTrue(Program._event.WaitOne(0));
+            Assert.IsTrue(Program._lastClientLeft.WaitOne(0));
         }
 
         [TestMethod]

@@ -2,27 +2,27 @@ namespace RapidTest.Addin
 {
     internal class AddinState
     {
-        private ESState _state;
+        private State _state;
 
         public bool Enabled
         {
             get
             {
-                return _state == ESState.Enabled;
+                return _state == State.Enabled;
             }
         }
 
         public void Disable()
         {
-            _state = ESState.Disabled;
+            _state = State.Disabled;
         }
         
         public void Enable()
         {
-            _state = ESState.Enabled;
+            _state = State.Enabled;
         }
 
-        private enum ESState
+        private enum State
         {
             Enabled,
             Disabled

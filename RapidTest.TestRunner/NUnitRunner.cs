@@ -61,13 +61,13 @@ namespace RapidTest.TestRunner
 
         private IList<List<TestCaseDescriptor>> GroupTestsByAssembliesAndClasses(IEnumerable<TestCaseDescriptor> tests)
         {
-            var byDll = tests.GroupBy(c => c.DllFileName).Select(dlg => dlg.GroupBy(o => o.ClassName).Select(mg => mg));
+            var byDll = tests.GroupBy(test => test.DllFileName).Select(dllGroup => dllGroup.GroupBy(test => test.ClassName));
             var result = new List<List<TestCaseDescriptor>>();
-            foreach (var var in byDll)
+            foreach (var dllGroup in byDll)
             {
-                foreach (var descriptor in var)
+                foreach (var classGroup in dllGroup)
                 {
-                    result.Add(descriptor.ToList());
+                    result.Add(classGroup.ToList());
                 }
             }
             return result;

@@ -8,7 +8,7 @@ namespace RapidTest.TestRunner
     class Program
     {
 
-        public static AutoResetEvent _event = new AutoResetEvent(false); 
+        public static AutoResetEvent _lastClientLeft = new AutoResetEvent(false); 
         static int Main(string[] args)
         {
             bool appStarted;
@@ -48,7 +48,7 @@ namespace RapidTest.TestRunner
                 }
                 host.Open();
                 Console.WriteLine("Server Started");
-                _event.WaitOne();
+                _lastClientLeft.WaitOne();
                 host.Close();
             }
         }

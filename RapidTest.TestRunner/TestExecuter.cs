@@ -40,7 +40,7 @@ namespace RapidTest.TestRunner
             if (clients.Count <= 0)
             {
                 _log.Debug("Last client Closing Runner.");
-                Program._event.Set();
+                Program._lastClientLeft.Set();
             }
         }
 

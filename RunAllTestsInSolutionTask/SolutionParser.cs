@@ -105,7 +105,7 @@ namespace RunAllTestsInSolutionTask
 
             foreach (string line in projectLines)
             {
-                String projectFileName = GetDllfromLine(line);
+                String projectFileName = GetProjectFileFromLine(line);
                 //Make full path
                 projectFileName = Path.Combine(_SolutionPath, projectFileName.Trim().Trim('"').Replace('\\', Path.DirectorySeparatorChar));
                 projectsFileNames.Add(projectFileName);
@@ -127,7 +127,7 @@ namespace RunAllTestsInSolutionTask
         /// </summary>
         /// <param name="line"></param>
         /// <returns></returns>
-        private static string GetDllfromLine(string line)
+        private static string GetProjectFileFromLine(string line)
         {
             string[] elements = line.Split(',');
             return elements[1];

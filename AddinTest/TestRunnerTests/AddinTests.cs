@@ -19,7 +19,7 @@ namespace RapidTest.AddinTests.TestRunnerTests
             //Assign
             var executions = new List<TestCaseDescriptor> 
             { 
-                new TestCaseDescriptor(FullFileName: File1FailingTest, Assembly: "DummyTests3.TestClass1", FullTestName:"Test1")
+                new TestCaseDescriptor(dllFileName: File1FailingTest, className: "DummyTests3.TestClass1", methodName:"Test1")
             };
 
             //act
@@ -37,8 +37,8 @@ namespace RapidTest.AddinTests.TestRunnerTests
             //Assign
             var executions = new List<TestCaseDescriptor> 
             { 
-                new TestCaseDescriptor(FullFileName: File1FailingTest, Assembly: "DummyTests3.TestClass1", FullTestName:"Test1"),
-                new TestCaseDescriptor(FullFileName: File1FailingTest, Assembly: "DummyTests3.TestClass1", FullTestName:"Test2")
+                new TestCaseDescriptor(dllFileName: File1FailingTest, className: "DummyTests3.TestClass1", methodName:"Test1"),
+                new TestCaseDescriptor(dllFileName: File1FailingTest, className: "DummyTests3.TestClass1", methodName:"Test2")
             };
 
             //act
@@ -56,8 +56,8 @@ namespace RapidTest.AddinTests.TestRunnerTests
             //Assign
             var executions = new List<TestCaseDescriptor> 
             { 
-                new TestCaseDescriptor(FullFileName: File1FailingTest, Assembly: "DummyTests3.TestClass1", FullTestName:"Test1"),
-                new TestCaseDescriptor(FullFileName: File1PassingTest, Assembly: "DummyTests3.TestClass1", FullTestName:"Test1")
+                new TestCaseDescriptor(dllFileName: File1FailingTest, className: "DummyTests3.TestClass1", methodName:"Test1"),
+                new TestCaseDescriptor(dllFileName: File1PassingTest, className: "DummyTests3.TestClass1", methodName:"Test1")
             };
 
             //act
@@ -74,8 +74,8 @@ namespace RapidTest.AddinTests.TestRunnerTests
             //Assign
             var executions = new List<TestCaseDescriptor> 
             { 
-                new TestCaseDescriptor(FullFileName: File1FailingTest, Assembly: "DummyTests3.TestClass1", FullTestName:"Test1"),
-                new TestCaseDescriptor(FullFileName: File1FailingTest, Assembly: "DummyTests3.TestClass1", FullTestName:"Test1")
+                new TestCaseDescriptor(dllFileName: File1FailingTest, className: "DummyTests3.TestClass1", methodName:"Test1"),
+                new TestCaseDescriptor(dllFileName: File1FailingTest, className: "DummyTests3.TestClass1", methodName:"Test1")
             };
 
             //act

@@ -42,7 +42,7 @@ namespace RapidTest.TestRunnerUnitTests
             testExecuter.Register(pid);
             testExecuter.UnRegister(pid);
             //Assert
-            var isClosing = Program._event.WaitOne(0);
+            var isClosing = Program._lastClientLeft.WaitOne(0);
             Assert.IsTrue(isClosing);
 
         }
@@ -58,7 +58,7 @@ namespace RapidTest.TestRunnerUnitTests
             testExecuter.Register(pid2);
             testExecuter.UnRegister(pid2);
             //Assert
-            bool isClosing = Program._event.WaitOne(0);
+            bool isClosing = Program._lastClientLeft.WaitOne(0);
             Assert.IsFalse(isClosing);
 
             testExecuter.UnRegister(pid1);

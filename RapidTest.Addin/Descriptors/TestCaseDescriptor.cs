@@ -13,11 +13,11 @@ namespace RapidTest.Addin.Descriptors
         private const string SHADOW_COPY_INFO_FILE = "__AssemblyInfo__.ini";
         private const string URL_KEY = "URL=";
 
-        public TestCaseDescriptor(string FullFileName, string Assembly, string FullTestName)
+        public TestCaseDescriptor(string dllFileName, string className, string methodName)
         {
-            DllFileName = FullFileName;
-            ClassName = Assembly;
-            MethodName = FullTestName;
+            DllFileName = dllFileName;
+            ClassName = className;
+            MethodName = methodName;
         }
 
         [DataMember]

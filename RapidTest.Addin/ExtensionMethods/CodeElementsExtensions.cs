@@ -40,9 +40,9 @@ namespace RapidTest.Addin.ExtensionMethods
         public static TestCaseDescriptor GetDescriptor(this CodeFunction function)
         {
             string testMethod = function.Name;
-            string calssname = (function.Parent as CodeClass).FullName;
+            string className = (function.Parent as CodeClass).FullName;
             string dllFileName = GetContainingProjectDll(function);
-            return new TestCaseDescriptor(dllFileName, calssname, testMethod);
+            return new TestCaseDescriptor(dllFileName, className, testMethod);
         }
 
         public static bool IsTestClassAttribute(this CodeAttribute attribute)

@@ -26,11 +26,11 @@ namespace RapidTest.Addin.ExtensionMethods
         {
             try
             {
-                string item = project.Properties.Item("OutputFileName").Value as string;
-                string str2 = project.ConfigurationManager.ActiveConfiguration.Properties.Item("OutputPath").Value as string;
-                string path = project.Properties.Item("FullPath").Value as string;
-                string str4 = Path.Combine(path, str2);
-                return Path.Combine(str4, item);
+                string outputFileName = project.Properties.Item("OutputFileName").Value as string;
+                string outputPath = project.ConfigurationManager.ActiveConfiguration.Properties.Item("OutputPath").Value as string;
+                string projectPath = project.Properties.Item("FullPath").Value as string;
+                string outputDirectory = Path.Combine(projectPath, outputPath);
+                return Path.Combine(outputDirectory, outputFileName);
             }
             catch (Exception exception)
             {

@@ -10,7 +10,7 @@ namespace RapidTest.Addin.IDEOutput
     {
         void RunStarted();
 
-        void RunEnded(int numberPassing, int numberOfFailing, int NumberOfSkipped);
+        void RunEnded(int numberPassing, int numberOfFailing, int numberOfSkipped);
 
         void UpdateErrorList(IList<FailureData> failures);
 

@@ -11,11 +11,11 @@ namespace RapidTest.Addin.IDEOutput
         private IErrorList _IdeErrors;
         private StatusBarHandler _StatusBar;
 
-        public VSIdeHandler(DTE2 _dte)
+        public VSIdeHandler(DTE2 dte)
         {
-            _IdeErrors = new VsErrorList(_dte);
-            _OutputPane = new OutputPane(_dte);
-            _StatusBar = new StatusBarHandler(_dte);
+            _IdeErrors = new VsErrorList(dte);
+            _OutputPane = new OutputPane(dte);
+            _StatusBar = new StatusBarHandler(dte);
         }
 
 
@@ -25,10 +25,10 @@ namespace RapidTest.Addin.IDEOutput
             _StatusBar.StartRun();
         }
 
-        public void RunEnded(int numberPassing, int numberOfFailing, int NumberOfSkipped)
+        public void RunEnded(int numberPassing, int numberOfFailing, int numberOfSkipped)
         {
-            _OutputPane.EndRun(numberPassing, numberOfFailing, NumberOfSkipped);
-            _StatusBar.EndRun(numberPassing, numberOfFailing, NumberOfSkipped);
+            _OutputPane.EndRun(numberPassing, numberOfFailing, numberOfSkipped);
+            _StatusBar.EndRun(numberPassing, numberOfFailing, numberOfSkipped);
         }
 
 

@@ -74,8 +74,8 @@ namespace RapidTest.Addin.ResultParsers
         {
             try
             {
-                var TestRun = results.Descendants().Where(metric => metric.Name.LocalName == "TestRun").Single();
-                if (TestRun.Attribute("xmlns").Value != "http://microsoft.com/schemas/VisualStudio/TeamTest/2010")
+                var testRun = results.Descendants().Where(metric => metric.Name.LocalName == "TestRun").Single();
+                if (testRun.Attribute("xmlns").Value != "http://microsoft.com/schemas/VisualStudio/TeamTest/2010")
                     throw new ApplicationException("Result File in Wrong Format");
             }
             catch
@@ -99,10 +99,10 @@ namespace RapidTest.Addin.ResultParsers
             foreach (var item in unittest)
             {
 
-                TestCaseDescriptor fail = GetTestDescriptor(item, results.Root);
+                TestCaseDescriptor test = GetTestDescriptor(item, results.Root);
                 string stack = GetStack(item);
                 string message = GetMessage(item);
-                _Failures.Add(new FailureData(message, stack, fail));
+                _Failures.Add(new FailureData(message, stack, test));
             }
         }
 

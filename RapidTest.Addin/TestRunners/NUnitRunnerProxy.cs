@@ -21,7 +21,7 @@ namespace RapidTest.Addin.TestRunners
 
 		private Process _RunnerProc;
 		private readonly Guid _proxyGuid = Guid.NewGuid();
-		private ChannelFactory<ITestExecuter> _CustomersFactory;
+		private ChannelFactory<ITestExecuter> _ChannelFactory;
 		private ITestExecuter _TestExecuter;
 		private int _sendCounter = 0;
 		private int _reconnectionCounter = 0;
@@ -73,7 +73,7 @@ namespace RapidTest.Addin.TestRunners
 		public void Dispose()
 		{
 			Unregister();
-			this._CustomersFactory.Close();
+			this._ChannelFactory.Close();
 		}
 
 		private bool RunnerIsDown()
@@ -179,9 +179,9 @@ namespace RapidTest.Addin.TestRunners
 				binding.SendTimeout = new TimeSpan(0, 10, 0);
 				binding.MaxReceivedMessageSize = 1 * 1024 * 1024;
 
-				_CustomersFactory = new ChannelFactory<ITestExecuter>(binding, new EndpointAddress(new Uri("net.pipe://localhost/TestRunners")));
+				_ChannelFactory = new ChannelFactory<ITestExecuter>(binding, new EndpointAddress(new Uri("net.pipe://localhost/TestRunners")));
 				_reconnectionCounter = 0;
-				return _CustomersFactory.CreateChannel();
+				return _ChannelFactory.CreateChannel();
 			}
 			catch (Exception e)
 			{

@@ -113,13 +113,13 @@ namespace RapidTest.Addin.TestSelection
             var root = new XElement("RapidTest");
             doc.Add(root);
 
-            foreach (var para in _MethodsToTests)
+            foreach (var mapping in _MethodsToTests)
             {
                 var methodElement = new XElement("Method");
-                methodElement.SetAttributeValue("Class", para.Key.ClassName);
-                methodElement.SetAttributeValue("Method", para.Key.MethodName);
+                methodElement.SetAttributeValue("Class", mapping.Key.ClassName);
+                methodElement.SetAttributeValue("Method", mapping.Key.MethodName);
 
-                foreach (var test in para.Value)
+                foreach (var test in mapping.Value)
                 {
                     var testElement = test.CreateTestElement();
                     methodElement.Add(testElement);
