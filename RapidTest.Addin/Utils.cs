@@ -16,8 +16,7 @@ namespace RapidTest.Addin
         private static System.Configuration.Configuration OpenConfiguration()
         {
             var exeLoc = System.Reflection.Assembly.GetExecutingAssembly().Location;
-            var config = ConfigurationManager.OpenExeConfiguration(exeLoc);
-            return config;
+            return ConfigurationManager.OpenExeConfiguration(exeLoc);
         }
         public static string GetWorkingPath()
         {
@@ -29,8 +28,7 @@ namespace RapidTest.Addin
 
         public static string GetInstallDir()
         {
-            string location = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
-            return location;
+            return Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
         }
 
         public static string GetNUnitConsoleRunnerFileName()

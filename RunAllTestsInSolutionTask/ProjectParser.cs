@@ -69,8 +69,7 @@ namespace RunAllTestsInSolutionTask
         private static XElement GetAssemblyFileName(XDocument projectXml)
         {
             //Get back the DLL file name!
-            XElement dllFileName = projectXml.Descendants().Where(projectType => projectType.Name.LocalName == "AssemblyName").Single();
-            return dllFileName;
+            return projectXml.Descendants().Where(projectType => projectType.Name.LocalName == "AssemblyName").Single();
         }
 
         private static XElement GetConfigurationPropertyGroup(XDocument projectXml, String configuration)
@@ -82,9 +81,8 @@ namespace RunAllTestsInSolutionTask
 
         private static XElement GetOutputPathElement(XElement configurationElemnt)
         {
-            XElement dllFileName = configurationElemnt.Descendants().
+            return configurationElemnt.Descendants().
                 Where(projectType => projectType.Name.LocalName == "OutputPath").First();
-            return dllFileName;
         }
     }
 }

@@ -25,9 +25,7 @@ namespace RunAllTestsInSolutionTask
             IList<string> projects = GetAllProjectsFromSolution(solutionFile);
 
             //Get the output DLL of each of those project files in the solution. like .\ProjTest1\bin\debug. ProjTest1.dll
-            IList<string> dllTestNames = GetDllsFromProjectFiles(projects,configuration);
-
-            return dllTestNames;
+            return GetDllsFromProjectFiles(projects,configuration);
         }
 
         /// <summary>
@@ -42,9 +40,7 @@ namespace RunAllTestsInSolutionTask
             IList<string> projects = GetAllProjectsFromSolution(slnfileName);
 
             //Get the output DLL of each of those project files in the solution. like .\ProjTest1\bin\debug. ProjTest1.dll
-            IList<string> dllTestNames = GetTestdllsFromProjectFiles(projects, configuration);
-
-            return dllTestNames;
+            return GetTestdllsFromProjectFiles(projects, configuration);
 
         }
 
@@ -64,9 +60,7 @@ namespace RunAllTestsInSolutionTask
             List<string> projects = allProjects.Where((project => !excludedNames.Any(name => project.Contains(name.Trim())))).ToList<string>();
 
             //Get the output DLL of each of those project files in the solution. like .\ProjTest1\bin\debug. ProjTest1.dll
-            IList<string> dllTestNames = GetTestdllsFromProjectFiles(projects, configuration);
-
-            return dllTestNames;
+            return GetTestdllsFromProjectFiles(projects, configuration);
         }
 
         /// <summary>
@@ -85,8 +79,7 @@ namespace RunAllTestsInSolutionTask
             //projects are defined with Project(" lines so we 
             //get those lines back and then return
 
-            IList<string> lst = GetAllProjectsFiles(lines);
-            return lst;
+            return GetAllProjectsFiles(lines);
         }
 
         /// <summary>
@@ -114,8 +107,7 @@ namespace RunAllTestsInSolutionTask
             //some project will actualy not be projects e.g. website so filter those out.
             projectsFileNames = projectsFileNames.Where(projFile => projFile.EndsWith(".csproj")).ToList<string>();
 
-            IList<string> returnValue = projectsFileNames;
-            return returnValue;
+            return projectsFileNames;
         }
 
         /// <summary>

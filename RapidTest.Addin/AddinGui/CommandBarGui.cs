@@ -51,11 +51,11 @@ namespace RapidTest.Addin.AddinGui
             {
                 if (commandName == ResetCommandUniqueName)
                 {
-                    status = (vsCommandStatus)vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled;
+                    status = vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled;
                 }
                 else if (commandName == GetCommandUniqueName(DISABLEENABLE_COMMAND_NAME))
                 {
-                    status = (vsCommandStatus)vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled;
+                    status = vsCommandStatus.vsCommandStatusSupported | vsCommandStatus.vsCommandStatusEnabled;
                 }
                 else
                 {

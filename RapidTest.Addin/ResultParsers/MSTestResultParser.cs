@@ -55,8 +55,7 @@ namespace RapidTest.Addin.ResultParsers
             {
                 throw new ArgumentException("MSTest Result file was not found");
             }
-            XDocument results = XDocument.Load(fileName);
-            return results;
+            return XDocument.Load(fileName);
         }
 
         private void ParseResults(XDocument results)
@@ -119,15 +118,13 @@ namespace RapidTest.Addin.ResultParsers
 
         private string GetTestId(XElement item)
         {
-            var test = item.Attribute("testId").Value;
-            return test;
+            return item.Attribute("testId").Value;
         }
 
         private XElement GetUnitTestElementByID(XElement root, string testId)
         {
-            var unittest = root.Descendants().Where(elem => elem.Name.LocalName == "UnitTest" && elem.Attribute("id").Value == testId)
+            return root.Descendants().Where(elem => elem.Name.LocalName == "UnitTest" && elem.Attribute("id").Value == testId)
                 .Single();
-            return unittest;
         }
 
         private string GetClassName(XElement item)
@@ -153,8 +150,7 @@ namespace RapidTest.Addin.ResultParsers
         private IEnumerable<XElement> SelectAllTestCaseWithFailures(XDocument results)
         {
             var unittest = results.Descendants().Where(testcase => testcase.Name.LocalName == "UnitTestResult");
-            var testcase_results = unittest.Where(testCase => HasFailed(testCase));
-            return testcase_results;
+            return unittest.Where(testCase => HasFailed(testCase));
         }
 
         private bool HasFailed(XElement testcase)

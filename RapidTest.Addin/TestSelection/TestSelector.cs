@@ -120,8 +120,7 @@ namespace RapidTest.Addin.TestSelection
             _log.Debug(string.Format("Found {0} Failing Tests", failingTests.Count()));
             PrintTestsNames(failingTests);
 
-            IEnumerable<TestCaseDescriptor> result = newTests.Concat(failingTests).Distinct();
-            return result;
+            return newTests.Concat(failingTests).Distinct();
         }
 
         private IEnumerable<TestCaseDescriptor> ConcatAffectedTests(IEnumerable<TestCaseDescriptor> testList)
@@ -143,8 +142,7 @@ namespace RapidTest.Addin.TestSelection
             _log.Debug("Removing Deleted Tests");
             if (deletedTests.Count() == 0) return testList;
 
-            IEnumerable<TestCaseDescriptor> result = testList.Where(test => !deletedTests.Contains(test));
-            return result;
+            return testList.Where(test => !deletedTests.Contains(test));
         }
 
         private IList<TestCaseDescriptor> GetFailedTestDescriptors(IEnumerable<FailureData> failures)
