@@ -59,12 +59,12 @@ namespace RapidTest.Addin
 
         public void QueryStatus(string commandName, vsCommandStatusTextWanted neededText, ref vsCommandStatus status, ref object commandText)
         {
-            _CommandBarGui.QueryStatus(commandName, neededText, ref status, ref commandText);
+            if (_CommandBarGui != null) _CommandBarGui.QueryStatus(commandName, neededText, ref status, ref commandText);
         }
 
         public void Exec(string commandName, vsCommandExecOption executeOption, ref object varIn, ref object varOut, ref bool handled)
         {
-            _CommandBarGui.Exec(commandName, executeOption, ref handled);
+            if (_CommandBarGui != null) _CommandBarGui.Exec(commandName, executeOption, ref handled);
         }
 
         public void OnDisconnection(ext_DisconnectMode disconnectMode, ref Array custom)
@@ -77,6 +77,7 @@ namespace RapidTest.Addin
                 if (_CommandBarGui != null) _CommandBarGui.Dispose();
             }
 
+            if (_logic == null) return;
             _changeEventsHandler.Dispose();
             _solutionEventsHandler.Dispose();
             _buildEventsHandler.Dispose();

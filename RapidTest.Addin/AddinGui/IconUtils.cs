@@ -34,10 +34,11 @@ namespace RapidTest.Addin.AddinGui
 			if (!File.Exists(fileName))
 				return;
 
-			Image img = GetImageFromAnyFormat(fileName);
-			Bitmap vsImage = PrepareImage(img, VS_MENUCOLOR);
-
-			button.Picture = CreatePictureDisp(vsImage);
+			using (Image img = GetImageFromAnyFormat(fileName))
+			using (Bitmap vsImage = PrepareImage(img, VS_MENUCOLOR))
+			{
+				button.Picture = CreatePictureDisp(vsImage);
+			}
 		}
 
 		private static Color guessTransparentColor(Bitmap bitmap)
@@ -109,9 +110,13 @@ namespace RapidTest.Addin.AddinGui
 					}
 				}
 			}
+			bitmap.Dispose();
 			return output;
 		}
 
+
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr hIcon);
 
 		protected static Icon GetIconFromFile(string path)
 		{
@@ -121,7 +126,9 @@ namespace RapidTest.Addin.AddinGui
 						  ref shinfo,
 						  Marshal.SizeOf(shinfo),
 						  0x100 | 0x10 | 0x1);
-			return Icon.FromHandle(shinfo.hIcon);
+			Icon icon = (Icon)Icon.FromHandle(shinfo.hIcon).Clone();
+			DestroyIcon(shinfo.hIcon);
+			return icon;
 		}
 
 		protected static Image GetImageFromAnyFormat(string path)

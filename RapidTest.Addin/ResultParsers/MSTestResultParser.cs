@@ -137,8 +137,8 @@ namespace RapidTest.Addin.ResultParsers
         {
             if (CantBeRun(item))
                 return string.Empty;
-            var stack = item.Descendants().Where(elem => elem.Name.LocalName == "StackTrace").Single();
-            return stack.Value;
+            var stack = item.Descendants().Where(elem => elem.Name.LocalName == "StackTrace").SingleOrDefault();
+            return stack == null ? string.Empty : stack.Value;
         }
 
         private string GetMessage(XElement item)
@@ -162,7 +162,8 @@ namespace RapidTest.Addin.ResultParsers
 
         private bool Failed(XElement testcase)
         {
-            return testcase.Attribute("outcome").Value == "Failed";
+            var outcome = testcase.Attribute("outcome").Value;
+            return outcome == "Failed" || outcome == "Timeout" || outcome == "Error";
         }
 
         private bool CantBeRun(XElement testcase)

@@ -55,7 +55,7 @@ namespace RapidTest.Addin.ResultParsers
         {
             if (string.IsNullOrEmpty(stackTrace)) return "";
             stackTrace = ToDotNetFrames(stackTrace);
-            string fileNameMarker = "in ";
+            string fileNameMarker = " in ";
             string lineMarker = ":line ";
             int fileNameMarkerIndex = stackTrace.IndexOf(fileNameMarker) + fileNameMarker.Length;
             int lineMarkerIndex = stackTrace.IndexOf(lineMarker);

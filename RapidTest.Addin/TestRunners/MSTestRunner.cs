@@ -47,6 +47,7 @@ namespace RapidTest.Addin.TestRunners
             {
 
                 startInfo = CreateStartInfo(testsNames);
+                DeleteResults();
                 RunMSTestTestRunnerProcess(startInfo);
 
                 results = ReadResults();
@@ -131,12 +132,15 @@ namespace RapidTest.Addin.TestRunners
 
         private void RunMSTestTestRunnerProcess(ProcessStartInfo startInfo)
         {
-            Process process = new Process();
-            process.StartInfo = startInfo;
-            _log.Debug(string.Format("Running Process: {0}", startInfo.FileName));
-            _log.Debug(string.Format("Argument: {0}", startInfo.Arguments));
-            process.Start();
-            process.WaitForExit(TestTimeout);
+            using (Process process = new Process())
+            {
+                process.StartInfo = startInfo;
+                _log.Debug(string.Format("Running Process: {0}", startInfo.FileName));
+                _log.Debug(string.Format("Argument: {0}", startInfo.Arguments));
+                process.Start();
+                if (!process.WaitForExit(TestTimeout))
+                    process.Kill();
+            }
         }
 
         private string ReadResults()

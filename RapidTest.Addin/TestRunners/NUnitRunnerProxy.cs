@@ -179,6 +179,7 @@ namespace RapidTest.Addin.TestRunners
 				binding.SendTimeout = new TimeSpan(0, 10, 0);
 				binding.MaxReceivedMessageSize = 1 * 1024 * 1024;
 
+				if (_ChannelFactory != null) _ChannelFactory.Abort();
 				_ChannelFactory = new ChannelFactory<ITestExecuter>(binding, new EndpointAddress(new Uri("net.pipe://localhost/TestRunners")));
 				_reconnectionCounter = 0;
 				return _ChannelFactory.CreateChannel();

@@ -93,7 +93,7 @@ namespace RapidTest.Addin.TestSelection
                 try
                 {
                     var item = contexts.Item(i + 1);
-                    if (item.ProjectName.Contains(project.Name))
+                    if (Path.GetFileNameWithoutExtension(item.ProjectName.Replace('\\', Path.DirectorySeparatorChar)) == project.Name)
                         return !item.ShouldBuild;
                 }
                 catch (ArgumentException)
