@@ -75,7 +75,7 @@ namespace RunAllTestsInSolutionTask
         private static XElement GetConfigurationPropertyGroup(XDocument projectXml, String configuration)
         {
             var propertGroups = projectXml.Descendants().Where(x => x.Name.LocalName == "PropertyGroup");
-            var configurationElemens = propertGroups.Where(x => x.Attribute("Condition") != null && x.Attribute("Condition").Value.Contains(configuration));
+            var configurationElemens = propertGroups.Where(x => x.Attribute("Condition") != null && x.Attribute("Condition").Value.IndexOf(configuration, StringComparison.OrdinalIgnoreCase) >= 0);
             return configurationElemens.First();
         }
 

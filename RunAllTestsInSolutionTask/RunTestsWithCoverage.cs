@@ -73,8 +73,8 @@ namespace RunAllTestsInSolutionTask
             process.StartInfo.UseShellExecute = false;
             process.StartInfo.RedirectStandardOutput = true;
             process.Start();
-            process.BeginOutputReadLine();
             process.OutputDataReceived += new DataReceivedEventHandler(PrintToConsole);
+            process.BeginOutputReadLine();
             return process;
         }
 
@@ -167,8 +167,15 @@ namespace RunAllTestsInSolutionTask
             //start all process
             InstrumentTarget();
             StartPerfMonitor();
-            int processExitCode = ExecuteProgram();
-            StopPerfMonitor();
+            int processExitCode;
+            try
+            {
+                processExitCode = ExecuteProgram();
+            }
+            finally
+            {
+                StopPerfMonitor();
+            }
 
             //thats all folks
             return processExitCode == 0;

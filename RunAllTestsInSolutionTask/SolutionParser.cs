@@ -134,11 +134,13 @@ namespace RunAllTestsInSolutionTask
         private static IList<String> Load(String slnfileName)
         {
             List<String> lines = new List<string>();
-            StreamReader reader = new StreamReader(slnfileName);
-            while (!reader.EndOfStream)
+            using (StreamReader reader = new StreamReader(slnfileName))
             {
-                String line = reader.ReadLine();
-                lines.Add(line);
+                while (!reader.EndOfStream)
+                {
+                    String line = reader.ReadLine();
+                    lines.Add(line);
+                }
             }
             return lines;
         }

@@ -74,6 +74,10 @@ namespace NCoverTasks
                 {
                     workingDirList.Add(testDll.Remove(0, this.WorkingDirectory.Length));
                 }
+                else
+                {
+                    workingDirList.Add(testDll);
+                }
             }
             return workingDirList;
         }
