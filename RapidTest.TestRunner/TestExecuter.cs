@@ -30,17 +30,20 @@ namespace RapidTest.TestRunner
         public void Register(Guid clientID)
         {
             _log.Debug("Registered Client: " + clientID);
-            clients.Add(clientID);
+            lock (clients) clients.Add(clientID);
         }
 
         public void UnRegister(Guid clientID)
         {
             _log.Debug("UnRegistered Client: " + clientID );
-            clients.Remove(clientID);
-            if (clients.Count <= 0)
+            lock (clients)
             {
-                _log.Debug("Last client Closing Runner.");
-                Program._lastClientLeft.Set();
+                clients.Remove(clientID);
+                if (clients.Count <= 0)
+                {
+                    _log.Debug("Last client Closing Runner.");
+                    Program._lastClientLeft.Set();
+                }
             }
         }
 
@@ -73,7 +76,7 @@ namespace RapidTest.TestRunner
             {
                 _log.Error("Execution FAiled");
                 WriteErrorToFile(ex);
-                return string.Empty;
+                throw;
             }
         }
 
