@@ -38,6 +38,8 @@ namespace RapidTest.AddinTests.IDEOutputTests
                 .CallOriginal();
 
             pane.StartRun();
+
+            Isolate.Verify.WasCalledWithExactArguments(() => _FakePane.OutputString(expectedMsg));
         }
 
         [TestMethod]

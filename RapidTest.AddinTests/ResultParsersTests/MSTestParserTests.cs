@@ -38,16 +38,19 @@ namespace RapidTest.Addin.ResultParsers.UnitTests
         [ExpectedException(typeof(ApplicationException))]
         public void ParseResults_NotMSTestFormat_ThrowException()
         {
-                StreamReader sr = new StreamReader(@"NotMSTestResultFile.trx");
+            using (StreamReader sr = new StreamReader(@"NotMSTestResultFile.trx"))
+            {
                 string inputFile = sr.ReadToEnd();
                 MSTestResultParser parser = new MSTestResultParser();
                 parser.ParseResults(inputFile);
+            }
         }
 
         [TestMethod]
         public void ParseResults_MSTestResultFile_Succeed()
         {
-                StreamReader sr = new StreamReader(@"MSTestPassingResults.trx");
+            using (StreamReader sr = new StreamReader(@"MSTestPassingResults.trx"))
+            {
                 string inputFile = sr.ReadToEnd();
                 MSTestResultParser parser = new MSTestResultParser();
                 parser.ParseResults(inputFile);
@@ -55,6 +58,7 @@ namespace RapidTest.Addin.ResultParsers.UnitTests
                 int failures = parser.NumberOfFailing;
 
                 Assert.AreEqual(0 , failures);
+            }
         }
 
         // run with no failures
