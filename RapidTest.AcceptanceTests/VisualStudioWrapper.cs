@@ -34,7 +34,7 @@ namespace RapidTest.AcceptanceTests
                     else
                     {
                         Console.WriteLine("Fatal Error.(IDE open)");
-                        return;
+                        throw;
                     }
                 }
             }
@@ -68,7 +68,7 @@ namespace RapidTest.AcceptanceTests
                     else
                     {
                         Console.WriteLine("Fatal Error.(Solution open)");
-                        return;
+                        throw;
                     }
                     continue;
                 }
@@ -88,7 +88,7 @@ namespace RapidTest.AcceptanceTests
                     if (triesLeft < MaxRetries)
                         triesLeft++;
                     else
-                        return;
+                        throw;
                 }
             }
         }
